@@ -378,8 +378,8 @@ namespace RenteRen.IExternalCommands
                 // A part that matches no group takes the next number, then the counter advances.
                 // For example, with NextItemNumber 10 and IncrementBy 5, new groups get 10, 15, 20
                 // and so on.
-                numberedItems.Add(config.NextItemNumber, new List<Element>() { element });
-                config.NextItemNumber += config.IncrementBy;
+                numberedItems.Add(config.CurrentItemNumber, new List<Element>() { element });
+                config.CurrentItemNumber += config.IncrementBy;
             }
 
             TransactionStatus ts;

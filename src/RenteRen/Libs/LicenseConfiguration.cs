@@ -5,7 +5,7 @@ using System.Net.Http;
 using Microsoft.Win32;
 using Autodesk.Revit.UI;
 using SimpleJSON;
-using LicenseClient;
+using static LicenseClient;
 
 namespace RenteRen.Libs
 {
@@ -213,7 +213,7 @@ namespace RenteRen.Libs
         // for some unknown reason.
         public static void HealthCheck()
         {
-            LicenseClient.LicenseClient lc = new LicenseClient.LicenseClient(UrlPrefix);
+            LicenseClient lc = new LicenseClient(UrlPrefix);
             string res = lc.HealthCheck();
             // The server counts as online only when the client returns the literal string "null";
             // any other reply counts as offline.

@@ -28,6 +28,9 @@ namespace RenteRen.Models
         // NextItemNumber
         public int CurrentItemNumber { get; set; }
 
+        // Step between the numbers of new groups; a setting, not stored in the schema.
+        public int IncrementBy { get; set; } = 1;
+
         public int StartingNumber
         {
             get { return this._startingNumber; }

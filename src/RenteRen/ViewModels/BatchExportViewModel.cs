@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Input;
 using RenteRen.Libs;
 using RenteRen.Models;
+using NavisworksCoordinates = RenteRen.Libs.NavisworksCoordinates;
 
 namespace RenteRen.ViewModels
 {

@@ -1,4 +1,4 @@
-using LicenseClient;
+using static LicenseClient;
 using System;
 using System.Windows.Input;
 using RenteRen.Libs;
