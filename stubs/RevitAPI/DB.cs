@@ -43,12 +43,9 @@ namespace Autodesk.Revit.ApplicationServices
         {
             if (string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename)) return null;
             string key = Path.GetFullPath(SharedParametersFilename);
-            lock (Files)
-            {
-                if (!Files.TryGetValue(key, out var file))
-                    Files[key] = file = new DefinitionFile(SharedParametersFilename);
-                return file;
-            }
+            if (!Files.TryGetValue(key, out var file))
+                Files[key] = file = new DefinitionFile(SharedParametersFilename);
+            return file;
         }
     }
 }
@@ -159,29 +156,18 @@ namespace Autodesk.Revit.DB
 
         internal bool IsModelElement => !(this is View) && !(this is ExtensibleStorage.DataStorage);
 
-        public bool CanBeHidden(View view) =>
-            view != null && IsModelElement && Document != null && Document == view.Document && !view.HiddenIds.Contains(Id);
+        public bool CanBeHidden(View view) => IsModelElement && !view.HiddenIds.Contains(Id);
 
-        public bool IsHidden(View view) => view != null && Id != null && view.HiddenIds.Contains(Id);
+        public bool IsHidden(View view) => view.HiddenIds.Contains(Id);
 
         /// <summary>Never null: an invalid Entity when nothing is stored for the schema.</summary>
-        public ExtensibleStorage.Entity GetEntity(ExtensibleStorage.Schema schema)
-        {
-            if (schema == null) throw new ArgumentNullException(nameof(schema));
-            return _entities.TryGetValue(schema.Guid, out var e) ? e.Copy() : new ExtensibleStorage.Entity();
-        }
+        public ExtensibleStorage.Entity GetEntity(ExtensibleStorage.Schema schema) =>
+            _entities.TryGetValue(schema.Guid, out var e) ? e.Copy() : new ExtensibleStorage.Entity();
 
-        public void SetEntity(ExtensibleStorage.Entity entity)
-        {
-            if (entity == null || !entity.IsValid()) throw new ArgumentException("The entity is not valid.", nameof(entity));
-            _entities[entity.Schema.Guid] = entity.Copy();
-        }
+        /// <summary>Keeps a copy, in place of any entity of the same schema.</summary>
+        public void SetEntity(ExtensibleStorage.Entity entity) => _entities[entity.Schema.Guid] = entity.Copy();
 
-        public bool DeleteEntity(ExtensibleStorage.Schema schema)
-        {
-            if (schema == null) throw new ArgumentNullException(nameof(schema));
-            return _entities.Remove(schema.Guid);
-        }
+        public bool DeleteEntity(ExtensibleStorage.Schema schema) => _entities.Remove(schema.Guid);
     }
 
     public class View : Element
@@ -194,23 +180,11 @@ namespace Autodesk.Revit.DB
         internal bool Shows(Element e) =>
             e.IsModelElement && (RevealHidden || (!HiddenIds.Contains(e.Id) && !TemporaryHiddenIds.Contains(e.Id)));
 
-        public void HideElements(ICollection<ElementId> elementIds)
-        {
-            var elements = Resolve(elementIds);
-            foreach (var e in elements) HiddenIds.Add(e.Id);
-        }
+        public void HideElements(ICollection<ElementId> elementIds) => HiddenIds.UnionWith(elementIds);
 
-        public void UnhideElements(ICollection<ElementId> elementIds)
-        {
-            var elements = Resolve(elementIds);
-            foreach (var e in elements) HiddenIds.Remove(e.Id);
-        }
+        public void UnhideElements(ICollection<ElementId> elementIds) => HiddenIds.ExceptWith(elementIds);
 
-        public void HideElementTemporary(ElementId elementId)
-        {
-            if (!CanUseTemporaryVisibilityModes()) throw new InvalidOperationException("Temporary visibility modes are not available in this view.");
-            TemporaryHiddenIds.Add(Resolve(new[] { elementId })[0].Id);
-        }
+        public void HideElementTemporary(ElementId elementId) => TemporaryHiddenIds.Add(elementId);
 
         public void EnableRevealHiddenMode() { RevealHidden = true; }
 
@@ -221,20 +195,6 @@ namespace Autodesk.Revit.DB
         }
 
         public bool CanUseTemporaryVisibilityModes() => true;
-
-        List<Element> Resolve(ICollection<ElementId> ids)
-        {
-            if (ids == null) throw new ArgumentNullException(nameof(ids));
-            if (Document == null) throw new InvalidOperationException("The view is not in a document.");
-            var result = new List<Element>();
-            foreach (var id in ids)
-            {
-                var e = Document.GetElement(id);
-                if (e == null || !e.IsModelElement) throw new ArgumentException($"Element {id} cannot be hidden in this view.", nameof(ids));
-                result.Add(e);
-            }
-            return result;
-        }
     }
 
     public class View3D : View { }
@@ -304,8 +264,6 @@ namespace Autodesk.Revit.DB
         /// <summary>Adds the element to the document with the next ElementId and returns it.</summary>
         public T Add<T>(T element) where T : Element
         {
-            if (element == null) throw new ArgumentNullException(nameof(element));
-            if (element.Document != null) throw new ArgumentException("The element is already in a document.", nameof(element));
             element.Id = new ElementId(_nextId++);
             element.Document = this;
             _elements.Add(element);
@@ -320,10 +278,9 @@ namespace Autodesk.Revit.DB
 
         public ICollection<ElementId> Delete(ElementId elementId)
         {
-            var element = GetElement(elementId) ?? throw new ArgumentException($"Element {elementId} is not in the document.", nameof(elementId));
+            var element = GetElement(elementId);
             _elements.Remove(element);
             element.Document = null;
-            if (ActiveView == element) ActiveView = null;
             return new List<ElementId> { elementId };
         }
 
@@ -338,15 +295,7 @@ namespace Autodesk.Revit.DB
         /// </summary>
         public bool Export(string folder, string name, NavisworksExportOptions options)
         {
-            if (options == null) throw new ArgumentNullException(nameof(options));
-            if (string.IsNullOrEmpty(name)) throw new ArgumentException("A file name is required.", nameof(name));
-            if (!Directory.Exists(folder)) throw new DirectoryNotFoundException(folder);
-            if (!(GetElement(options.ViewId) is View view)) throw new ArgumentException("The options do not name a view of this document.", nameof(options));
-            File.WriteAllText(Path.Combine(folder, name),
-                "Navisworks export (Revit API stand-in)" + Environment.NewLine +
-                "View: " + view.Name + Environment.NewLine +
-                "ViewId: " + view.Id + Environment.NewLine +
-                "Coordinates: " + options.Coordinates + Environment.NewLine);
+            File.WriteAllText(Path.Combine(folder, name), $"Navisworks export placeholder (Revit API stand-in) of view {GetElement(options.ViewId).Name}\n");
             return true;
         }
     }
@@ -362,13 +311,12 @@ namespace Autodesk.Revit.DB
 
         public Transaction(Document document, string name)
         {
-            _document = document ?? throw new ArgumentNullException(nameof(document));
+            _document = document;
             _name = name;
         }
 
         public TransactionStatus Start()
         {
-            if (_status == TransactionStatus.Started) throw new InvalidOperationException($"Transaction '{_name}' has already been started.");
             if (_document.OpenTransaction != null) throw new InvalidOperationException($"Cannot start transaction '{_name}': another transaction is open on the document.");
             _document.OpenTransaction = this;
             return _status = TransactionStatus.Started;
@@ -398,19 +346,19 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector(Document document)
         {
-            _document = document ?? throw new ArgumentNullException(nameof(document));
+            _document = document;
         }
 
         /// <summary>Only the model elements shown in the view (hidden ones too while it reveals hidden elements).</summary>
         public FilteredElementCollector(Document document, ElementId viewId) : this(document)
         {
-            _view = document.GetElement(viewId) as View ?? throw new ArgumentException($"Element {viewId} is not a view of the document.", nameof(viewId));
+            _view = (View)document.GetElement(viewId);
         }
 
         /// <summary>Keeps elements of exactly this class.</summary>
         public FilteredElementCollector OfClass(Type type)
         {
-            _classes.Add(type ?? throw new ArgumentNullException(nameof(type)));
+            _classes.Add(type);
             return this;
         }
 
@@ -518,9 +466,6 @@ namespace Autodesk.Revit.DB
             get => _ownerGroup;
             set
             {
-                if (value == null) throw new ArgumentNullException(nameof(value));
-                if (value == _ownerGroup) return;
-                if (value.Definitions[Name] != null) throw new ArgumentException($"Group '{value.Name}' already has a definition named '{Name}'.");
                 _ownerGroup?.Definitions.Items.Remove(this);
                 value.Definitions.Items.Add(this);
                 _ownerGroup = value;
@@ -538,7 +483,6 @@ namespace Autodesk.Revit.DB
 
         public ExternalDefinition Create(string name)
         {
-            if (string.IsNullOrEmpty(name)) throw new ArgumentException("A name is required.", nameof(name));
             var definition = new ExternalDefinition { Name = name };
             definition.OwnerGroup = _group;
             return definition;
@@ -564,8 +508,6 @@ namespace Autodesk.Revit.DB
 
         public DefinitionGroup Create(string name)
         {
-            if (string.IsNullOrEmpty(name)) throw new ArgumentException("A name is required.", nameof(name));
-            if (this[name] != null) throw new ArgumentException($"A group named '{name}' already exists.", nameof(name));
             var group = new DefinitionGroup(name);
             _groups.Add(group);
             return group;

@@ -13,8 +13,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string Name;
         public Type ValueType;
         public bool IsArray;
-        public Guid? SubSchemaGuid;
-        public string Documentation;
 
         public Type AccessType => IsArray ? typeof(IList<>).MakeGenericType(ValueType) : ValueType;
     }
@@ -23,102 +21,66 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         static readonly Dictionary<Guid, Schema> Registry = new Dictionary<Guid, Schema>();
 
-        internal Schema(Guid guid, string name, AccessLevel read, AccessLevel write, IEnumerable<FieldInfo> fields)
+        internal Schema(Guid guid, string name, IEnumerable<FieldInfo> fields)
         {
             Guid = guid;
             Name = name;
-            ReadAccess = read;
-            WriteAccess = write;
             Fields = fields.ToDictionary(f => f.Name);
         }
 
         internal Guid Guid { get; }
         internal string Name { get; }
-        internal AccessLevel ReadAccess { get; }
-        internal AccessLevel WriteAccess { get; }
         internal Dictionary<string, FieldInfo> Fields { get; }
 
         /// <summary>Any schema finished earlier in this process with that GUID, else null.</summary>
-        public static Schema Lookup(Guid guid)
-        {
-            lock (Registry) return Registry.TryGetValue(guid, out var s) ? s : null;
-        }
+        public static Schema Lookup(Guid guid) => Registry.TryGetValue(guid, out var s) ? s : null;
 
-        internal static void Register(Schema schema)
-        {
-            lock (Registry)
-            {
-                if (Registry.ContainsKey(schema.Guid)) throw new InvalidOperationException($"A schema with GUID {schema.Guid} already exists.");
-                Registry.Add(schema.Guid, schema);
-            }
-        }
+        internal static void Register(Schema schema) => Registry.Add(schema.Guid, schema);
     }
 
+    /// <summary>Documentation and the subschema are not kept: nothing reads them back.</summary>
     public class FieldBuilder
     {
-        readonly FieldInfo _field;
-        internal FieldBuilder(FieldInfo field) { _field = field; }
-
-        public FieldBuilder SetDocumentation(string documentation)
-        {
-            _field.Documentation = documentation;
-            return this;
-        }
-
-        public FieldBuilder SetSubSchemaGUID(Guid guid)
-        {
-            if (_field.ValueType != typeof(Entity)) throw new InvalidOperationException($"Field '{_field.Name}' does not hold entities.");
-            _field.SubSchemaGuid = guid;
-            return this;
-        }
+        public FieldBuilder SetDocumentation(string documentation) => this;
+        public FieldBuilder SetSubSchemaGUID(Guid guid) => this;
     }
 
+    /// <summary>Access levels are not kept: the stand-in lets every caller read and write.</summary>
     public class SchemaBuilder : IDisposable
     {
         readonly Guid _guid;
         readonly List<FieldInfo> _fields = new List<FieldInfo>();
         string _name;
-        AccessLevel _read, _write;
-        bool _done;
 
         public SchemaBuilder(Guid guid) { _guid = guid; }
 
         public SchemaBuilder SetSchemaName(string name)
         {
-            if (string.IsNullOrEmpty(name) || name.Any(char.IsWhiteSpace)) throw new ArgumentException("A schema name must be non-empty and have no spaces.", nameof(name));
             _name = name;
             return this;
         }
 
-        public SchemaBuilder SetReadAccessLevel(AccessLevel level) { _read = level; return this; }
-        public SchemaBuilder SetWriteAccessLevel(AccessLevel level) { _write = level; return this; }
+        public SchemaBuilder SetReadAccessLevel(AccessLevel level) => this;
+        public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
 
         public FieldBuilder AddSimpleField(string name, Type type) => AddField(name, type, false);
         public FieldBuilder AddArrayField(string name, Type type) => AddField(name, type, true);
 
         FieldBuilder AddField(string name, Type type, bool isArray)
         {
-            if (_done) throw new InvalidOperationException("The schema builder is finished.");
-            if (string.IsNullOrEmpty(name)) throw new ArgumentException("A field name is required.", nameof(name));
-            if (type == null) throw new ArgumentNullException(nameof(type));
-            if (_fields.Any(f => f.Name == name)) throw new ArgumentException($"Field '{name}' already exists.", nameof(name));
-            var field = new FieldInfo { Name = name, ValueType = type, IsArray = isArray };
-            _fields.Add(field);
-            return new FieldBuilder(field);
+            _fields.Add(new FieldInfo { Name = name, ValueType = type, IsArray = isArray });
+            return new FieldBuilder();
         }
 
         /// <summary>Builds the schema and registers it for Schema.Lookup.</summary>
         public Schema Finish()
         {
-            if (_done) throw new InvalidOperationException("The schema builder is finished.");
-            if (_name == null) throw new InvalidOperationException("The schema has no name.");
-            var schema = new Schema(_guid, _name, _read, _write, _fields);
+            var schema = new Schema(_guid, _name, _fields);
             Schema.Register(schema);
-            _done = true;
             return schema;
         }
 
-        public void Dispose() { _done = true; }
+        public void Dispose() { }
     }
 
     /// <summary>
@@ -130,7 +92,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
         public Entity() { }
-        public Entity(Schema schema) { Schema = schema ?? throw new ArgumentNullException(nameof(schema)); }
+        public Entity(Schema schema) { Schema = schema; }
 
         internal Schema Schema { get; }
 
@@ -149,19 +111,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public void Set<T>(string fieldName, T value)
         {
             var field = Field(fieldName, typeof(T));
-            object stored = value;
-            if (typeof(T) == typeof(string) && value == null) stored = "";
-            if (stored == null) throw new ArgumentNullException(nameof(value));
-            if (field.ValueType == typeof(Entity))
-            {
-                var entities = field.IsArray ? ((IEnumerable)stored).Cast<Entity>() : new[] { (Entity)stored };
-                foreach (var e in entities)
-                {
-                    if (e == null || !e.IsValid()) throw new ArgumentException($"Field '{fieldName}' needs valid entities.", nameof(value));
-                    if (field.SubSchemaGuid.HasValue && e.Schema.Guid != field.SubSchemaGuid.Value)
-                        throw new ArgumentException($"Field '{fieldName}' needs entities of schema {field.SubSchemaGuid}.", nameof(value));
-                }
-            }
+            // A null string is kept as "", as a blank entity reads it.
+            object stored = typeof(T) == typeof(string) && value == null ? "" : (object)value;
             _values[fieldName] = CopyValue(field, stored);
         }
 
@@ -199,11 +150,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     /// <summary>An element that only holds entities. Dispose leaves it usable.</summary>
     public class DataStorage : Element, IDisposable
     {
-        public static DataStorage Create(Document document)
-        {
-            if (document == null) throw new ArgumentNullException(nameof(document));
-            return document.Add(new DataStorage());
-        }
+        public static DataStorage Create(Document document) => document.Add(new DataStorage());
 
         public void Dispose() { }
     }

@@ -70,16 +70,9 @@ namespace Autodesk.Revit.DB
     {
         readonly List<Connector> _items = new List<Connector>();
 
-        /// <summary>False when the connector is already in the set.</summary>
-        public bool Insert(Connector connector)
-        {
-            if (connector == null) throw new ArgumentNullException(nameof(connector));
-            if (_items.Contains(connector)) return false;
-            _items.Add(connector);
-            return true;
-        }
+        public void Insert(Connector connector) => _items.Add(connector);
 
-        public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(_items.ToList());
+        public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(_items);
     }
 
     public class ConnectorSetIterator
@@ -88,13 +81,9 @@ namespace Autodesk.Revit.DB
         int _index = -1;
         internal ConnectorSetIterator(List<Connector> items) { _items = items; }
 
-        public bool MoveNext()
-        {
-            if (_index < _items.Count) _index++;
-            return _index < _items.Count;
-        }
+        public bool MoveNext() => ++_index < _items.Count;
 
-        public object Current => _index >= 0 && _index < _items.Count ? _items[_index] : throw new InvalidOperationException("The iterator is not on an item.");
+        public object Current => _items[_index];
     }
 
     public class ConnectorManager
@@ -142,38 +131,21 @@ namespace Autodesk.Revit.DB
 
         public IList<FabricationDimensionDefinition> GetDimensions() => Dimensions.Keys.ToList();
 
-        public double GetDimensionValue(FabricationDimensionDefinition definition) => Dimensions[Check(definition)];
+        public double GetDimensionValue(FabricationDimensionDefinition definition) => Dimensions[definition];
 
-        public bool SetDimensionValue(FabricationDimensionDefinition definition, double value)
-        {
-            if (!Check(definition).IsModifiable) throw new InvalidOperationException($"Dimension '{definition.Name}' is not modifiable.");
-            Dimensions[definition] = value;
-            return true;
-        }
+        public void SetDimensionValue(FabricationDimensionDefinition definition, double value) => Dimensions[definition] = value;
 
         public string GetCalculatedDimensionValue(FabricationDimensionDefinition definition) =>
-            Dimensions[Check(definition)].ToString(CultureInfo.InvariantCulture);
+            Dimensions[definition].ToString(CultureInfo.InvariantCulture);
 
-        public IList<string> GetDimensionCalculatedOptions(FabricationDimensionDefinition definition)
-        {
-            Check(definition);
-            return new List<string>();
-        }
-
-        FabricationDimensionDefinition Check(FabricationDimensionDefinition definition)
-        {
-            if (definition == null) throw new ArgumentNullException(nameof(definition));
-            if (!Dimensions.ContainsKey(definition)) throw new ArgumentException($"The part has no dimension '{definition.Name}'.", nameof(definition));
-            return definition;
-        }
+        public IList<string> GetDimensionCalculatedOptions(FabricationDimensionDefinition definition) => new List<string>();
 
         /// <summary>Equal when every compare value whose type is not in <paramref name="ignored"/> is equal.</summary>
         public bool IsSameAs(FabricationPart other, List<FabricationPartCompareType> ignored)
         {
-            if (other == null) throw new ArgumentNullException(nameof(other));
             foreach (FabricationPartCompareType type in Enum.GetValues(typeof(FabricationPartCompareType)))
             {
-                if (ignored != null && ignored.Contains(type)) continue;
+                if (ignored.Contains(type)) continue;
                 CompareValues.TryGetValue(type, out var mine);
                 other.CompareValues.TryGetValue(type, out var theirs);
                 if (mine != theirs) return false;
@@ -189,7 +161,6 @@ namespace Autodesk.Revit.DB
         /// <summary>One configuration per document, created on the first call.</summary>
         public static FabricationConfiguration GetFabricationConfiguration(Document document)
         {
-            if (document == null) throw new ArgumentNullException(nameof(document));
             return document.FabricationConfiguration ?? (document.FabricationConfiguration = new FabricationConfiguration());
         }
 

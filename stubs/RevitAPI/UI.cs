@@ -91,7 +91,7 @@ namespace Autodesk.Revit.UI
     {
         public UIDocument(Document document)
         {
-            Document = document ?? throw new ArgumentNullException(nameof(document));
+            Document = document;
             Selection = new global::Autodesk.Revit.UI.Selection.Selection(document);
         }
 
@@ -136,14 +136,9 @@ namespace Autodesk.Revit.UI
         readonly IExternalEventHandler _handler;
         ExternalEvent(IExternalEventHandler handler) { _handler = handler; }
 
-        public static ExternalEvent Create(IExternalEventHandler handler) =>
-            new ExternalEvent(handler ?? throw new ArgumentNullException(nameof(handler)));
+        public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler);
 
-        public void Raise()
-        {
-            var app = UIApplication.Running ?? throw new InvalidOperationException("No UIApplication is running.");
-            _handler.Execute(app);
-        }
+        public void Raise() => _handler.Execute(UIApplication.Running);
     }
 
     public class PushButtonData
@@ -184,8 +179,6 @@ namespace Autodesk.Revit.UI
 
         public RibbonItem AddItem(PushButtonData itemData)
         {
-            if (itemData == null) throw new ArgumentNullException(nameof(itemData));
-            if (_items.Any(i => i.Name == itemData.Name)) throw new ArgumentException($"Panel '{Name}' already has an item named '{itemData.Name}'.", nameof(itemData));
             var button = new PushButton { Name = itemData.Name, ItemText = itemData.Text, AssemblyName = itemData.AssemblyName, ClassName = itemData.ClassName };
             _items.Add(button);
             return button;
@@ -201,24 +194,15 @@ namespace Autodesk.Revit.UI
 
         public void CreateRibbonTab(string tabName)
         {
-            if (string.IsNullOrEmpty(tabName)) throw new ArgumentException("A tab name is required.", nameof(tabName));
-            if (_tabs.ContainsKey(tabName)) throw new ArgumentException($"Tab '{tabName}' already exists.", nameof(tabName));
             _tabs.Add(tabName, new List<RibbonPanel>());
         }
 
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
-            if (tabName == null || !_tabs.TryGetValue(tabName, out var panels)) throw new ArgumentException($"Tab '{tabName}' does not exist.", nameof(tabName));
-            if (string.IsNullOrEmpty(panelName)) throw new ArgumentException("A panel name is required.", nameof(panelName));
-            if (panels.Any(p => p.Name == panelName)) throw new ArgumentException($"Tab '{tabName}' already has a panel '{panelName}'.", nameof(panelName));
             var panel = new RibbonPanel(panelName);
-            panels.Add(panel);
+            _tabs[tabName].Add(panel);
             return panel;
         }
-
-        /// <summary>The panels of the tab in creation order (empty for an unknown tab).</summary>
-        public List<RibbonPanel> GetRibbonPanels(string tabName) =>
-            tabName != null && _tabs.TryGetValue(tabName, out var panels) ? panels.ToList() : new List<RibbonPanel>();
 
         /// <summary>Every panel, tab by tab, in creation order.</summary>
         public List<RibbonPanel> GetRibbonPanels() => _tabs.Values.SelectMany(p => p).ToList();
