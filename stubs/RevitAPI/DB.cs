@@ -106,13 +106,7 @@ namespace Autodesk.Revit.DB
         public ElementId ElementId { get; }
     }
 
-    public class XYZ
-    {
-        public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public double X { get; }
-        public double Y { get; }
-        public double Z { get; }
-    }
+    public class XYZ { }
 
     public class Category
     {
@@ -204,7 +198,6 @@ namespace Autodesk.Revit.DB
     public class Parameter
     {
         string _value;
-        public Parameter() { }
         public Parameter(string value) { _value = value; }
 
         public bool IsReadOnly { get; set; }
