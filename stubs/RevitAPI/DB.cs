@@ -208,6 +208,8 @@ namespace Autodesk.Revit.DB
         /// <summary>The value parsed with the invariant culture; 0 when it is not a number.</summary>
         public double AsDouble() =>
             double.TryParse(_value, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : 0;
+        /// <summary>The value parsed as a whole number; 0 when it is not one.</summary>
+        public int AsInteger() => int.TryParse(_value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : 0;
 
         /// <summary>Throws InvalidOperationException when the parameter is read-only.</summary>
         public bool Set(string value)
@@ -216,6 +218,9 @@ namespace Autodesk.Revit.DB
             _value = value;
             return true;
         }
+
+        public bool Set(double value) => Set(value.ToString("R", CultureInfo.InvariantCulture));
+        public bool Set(int value) => Set(value.ToString(CultureInfo.InvariantCulture));
     }
 
     /// <summary>

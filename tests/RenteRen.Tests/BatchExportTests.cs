@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
 using RenteRen.Models;
 using RenteRen.Schemas;
 using RenteRen.ViewModels;
@@ -30,6 +31,19 @@ public class BatchExportTests : RevitTest
         BatchExportSchema.SaveExports(Document, new List<NwcExport> { new NwcExport { ViewItem = other, Directory = "/c", Filename = "four" } });
         Assert.Empty(BatchExportSchema.GetExportsFromView(Document, View));
         Assert.Equal("four", BatchExportSchema.GetExportsFromView(Document, other).Single().Filename);
+    }
+
+    [Fact]
+    public void ASecondDocumentsSingleRecordExportIsMigratedWhenReadBack()
+    {
+        BatchExportSchema.GetSchema(Document);
+        var old = new Entity(Schema.Lookup(new System.Guid("f15ed772-1021-4c05-9197-1e62571a7b7d")));
+        old.Set(BatchExportSchema.FILENAME, "old");
+        var second = new Document();
+        var view = second.Add(new View3D { Name = "3D" });
+        view.SetEntity(old);
+
+        Assert.Equal("old", BatchExportSchema.GetExportsFromView(second, view).Single().Filename);
     }
 
     [Fact]

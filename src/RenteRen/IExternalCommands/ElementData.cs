@@ -14,11 +14,12 @@ namespace RenteRen.IExternalCommands
 {
     /// <summary>
     /// The window stays open after Execute returns, so the instance fields keep the document,
-    /// window and view model alive for its callbacks.
+    /// window and view model alive for its callbacks; a reselect from the window runs as this
+    /// command's external event.
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    public class ElementData : IExternalCommand
+    public class ElementData : IExternalCommand, IExternalEventHandler
     {
         private UIDocument _uidoc;
         private Document _document;
@@ -41,9 +42,10 @@ namespace RenteRen.IExternalCommands
 
             _viewModel = new ElementDataViewModel(fabricationConfiguration, worksetTable);
             // The view model calls back into this command to close the window or to pick another
-            // part.
+            // part; the pick is raised as an external event, since it needs a valid API context.
             _viewModel.Close = Close;
-            _viewModel.Reselect = SelectElement;
+            var reselectEvent = ExternalEvent.Create(this);
+            _viewModel.Reselect = () => reselectEvent.Raise();
             _window = new ElementDataWindow(_viewModel);
 
             ICollection<ElementId> selectedIds = _uidoc.Selection.GetElementIds();
@@ -72,8 +74,8 @@ namespace RenteRen.IExternalCommands
         }
 
         /// <summary>
-        /// Also used as the view model's reselect callback, so it can run again while the window is
-        /// open.
+        /// Also run by the view model's reselect through the external event, so it can run again
+        /// while the window is open.
         /// </summary>
         private void SelectElement()
         {
@@ -102,6 +104,16 @@ namespace RenteRen.IExternalCommands
         private void Close()
         {
             _window.Close();
+        }
+
+        public void Execute(UIApplication app)
+        {
+            SelectElement();
+        }
+
+        public string GetName()
+        {
+            return "Element Data Reselect External Event";
         }
 
     }

@@ -42,6 +42,9 @@ namespace RenteRen.IExternalCommands
                 return Result.Cancelled;
             }
 
+            // The statics below serve one window at a time, so a window left open from an earlier
+            // run is closed first.
+            _matchPropertiesWindow?.Close();
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
             _document = uidoc.Document;
             ISelectionFilter fabricationFilter = new NumberingElementFilter(NumberingElementFilter.IsFabricationPart);
@@ -125,8 +128,8 @@ namespace RenteRen.IExternalCommands
                             if (null != parameter && parameter.HasValue && !parameter.IsReadOnly)
                             {
                                 var p = destinationFitting.get_Parameter(BuiltInParameter.FABRICATION_PART_ALIAS);
-                                // Every parameter is copied through AsString, so a non-text
-                                // parameter goes through a string conversion before Set.
+                                // Text parameters are copied through AsString; Angle, Bought
+                                // Out and Status hold numbers and are copied as numbers.
                                 p.Set(parameter.AsString());
                             }
                         }
@@ -145,7 +148,7 @@ namespace RenteRen.IExternalCommands
                             if (null != parameter && parameter.HasValue && !parameter.IsReadOnly)
                             {
                                 var p = destinationFitting.get_Parameter(BuiltInParameter.FABRICATION_ANGLE);
-                                p.Set(parameter.AsString());
+                                p.Set(parameter.AsDouble());
                             }
                         }
                     }
@@ -163,7 +166,7 @@ namespace RenteRen.IExternalCommands
                             if (null != parameter && parameter.HasValue && !parameter.IsReadOnly)
                             {
                                 var p = destinationFitting.get_Parameter(BuiltInParameter.FABRICATION_PART_BOUGHT_OUT);
-                                p.Set(parameter.AsString());
+                                p.Set(parameter.AsInteger());
                             }
                         }
                     }
@@ -289,7 +292,7 @@ namespace RenteRen.IExternalCommands
                             if (null != parameter && parameter.HasValue && !parameter.IsReadOnly)
                             {
                                 var p = destinationFitting.get_Parameter(BuiltInParameter.FABRICATION_STATUS);
-                                p.Set(parameter.AsString());
+                                p.Set(parameter.AsInteger());
                             }
                         }
                     }

@@ -23,8 +23,8 @@ namespace RenteRen.IExternalCommands
     {
         private List<Element> IncludeElements = new List<Element>();
         /// <summary>
-        /// Holds the final numbering order and is never cleared, so a second run on the same
-        /// handler instance also renumbers the elements picked in earlier runs.
+        /// Holds the final numbering order; it is cleared at the start of each run, so only the
+        /// parts picked in that run are numbered.
         /// </summary>
         private readonly List<Element> SelectedElements = new List<Element>();
 
@@ -43,6 +43,7 @@ namespace RenteRen.IExternalCommands
 
         private void NumberItemSelection(NumberConfig config)
         {
+            SelectedElements.Clear();
             // Returns an empty list if the multi-pick is cancelled or throws, and the rest of the
             // run then numbers nothing new.
             IncludeElements = SelectMultipleElementsAtOnce(config);

@@ -22,8 +22,9 @@ namespace RenteRen.Libs
             }
             catch (Exception ex)
             {
-                // Failures are only logged, so callers cannot tell whether the file was created.
+                // Failures are logged and passed on, so callers know the file was not created.
                 Util.Log(String.Format("An error occurred: {0}", ex.Message));
+                throw;
             }
         }
 

@@ -39,7 +39,7 @@ namespace RenteRen.Libs
                 } catch (TargetParameterCountException ex)
                 {
                     Log(String.Format("(TargetParameterCountException (property {0}) (message {1}))",
-                        property.PropertyType.Name,
+                        property.Name,
                         ex.Message));
                 }
             }

@@ -37,9 +37,8 @@ namespace RenteRen.Models
         // Purpose: add nwc extension if missing from export filename
         public string GetValidFilenameForExport()
         {
-            // The check is case-sensitive, so "model.NWC" becomes "model.NWC.nwc"; "model" becomes
-            // "model.nwc".
-            return this.Filename.EndsWith(".nwc") ? this.Filename : string.Format("{0}.{1}", this.Filename, "nwc");
+            // The check ignores case, so "model.NWC" stays as it is; "model" becomes "model.nwc".
+            return this.Filename.EndsWith(".nwc", StringComparison.OrdinalIgnoreCase) ? this.Filename : string.Format("{0}.{1}", this.Filename, "nwc");
         }
 
         public bool IsValid()

@@ -11,10 +11,11 @@ namespace RenteRen.Schemas
     public class BatchExportSchema : BaseSchema
     {
         /// <summary>
-        /// Cached for the process after the first lookup or build, so later calls skip the lookup
-        /// and never open a transaction.
+        /// Cached for the process after the first lookup or build, so later calls skip the lookup;
+        /// they open a transaction only to migrate a newly seen document.
         /// </summary>
         private static Schema _schema;
+        private static Document _migratedDocument;
         private static readonly Guid _schema_guid = new Guid("b608eaa2-2ca2-45ec-bce7-25be4a629c6d");
         public static readonly string SCHEMA_NAME = "NwcExportSchema";
 
@@ -104,10 +105,13 @@ namespace RenteRen.Schemas
         public static Schema GetSchema(Document document)
         {
             // Building a schema needs an open transaction, so a cached or registered schema is
-            // returned first to avoid starting one.
-            if (_schema != null) return _schema;
-
-            _schema = Schema.Lookup(_schema_guid);
+            // returned first to avoid starting one, once the document's old exports are migrated.
+            if (_schema == null) _schema = Schema.Lookup(_schema_guid);
+            if (_schema != null && !document.Equals(_migratedDocument))
+            {
+                _migratedDocument = document;
+                MigrateSchema(document);
+            }
             if (_schema != null) return _schema;
 
             bool updated = false;
@@ -129,8 +133,9 @@ namespace RenteRen.Schemas
                 t.Commit();
             }
 
-            // The subschema is looked up only after the main schema is built, so migration runs
-            // only on the first build in a session where the old subschema is already registered.
+            // Marked before any migration, so the GetSchema calls inside its transactions return
+            // at once.
+            _migratedDocument = document;
             _subschema = Schema.Lookup(_subschema_guid);
             bool subschema_exists = _subschema != null;
             // A missing subschema means nothing old to migrate; it is built here so that
@@ -194,9 +199,13 @@ namespace RenteRen.Schemas
 
             // Views that hold stored exports but have no entry in the incoming list lose their
             // entity, so the list passed in replaces all stored exports in the document.
-            IList<View3D> views = new FilteredElementCollector(document).OfClass(typeof(View3D))
-                .Where(v => v.GetEntity(GetSchema(document)).IsValid() && !dict.Keys.Contains(v.Id))
-                .Cast<View3D>().ToList();
+            IList<View3D> views;
+            using (FilteredElementCollector collector = new FilteredElementCollector(document))
+            {
+                views = collector.OfClass(typeof(View3D))
+                    .Where(v => v.GetEntity(GetSchema(document)).IsValid() && !dict.Keys.Contains(v.Id))
+                    .Cast<View3D>().ToList();
+            }
 
             // Delete Exports
             string transactionName = "RemoveBatchExports";

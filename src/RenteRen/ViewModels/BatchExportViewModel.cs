@@ -14,11 +14,7 @@ namespace RenteRen.ViewModels
     {
         NavisworksExportOptions _nweOptions;
         ObservableCollection<NwcExport> _exports;
-        /// <summary>
-        /// This field is static, so every instance shares the same view list, and building a new
-        /// view model replaces the list the earlier ones see.
-        /// </summary>
-        static ObservableCollection<View3D> _views;
+        ObservableCollection<View3D> _views;
         NavisworksCoordinates _navisworksCoordinates = NavisworksCoordinates.Default;
         public Action<object> ExportAction;
         public Action<IList<NwcExport>> SaveExportsToStorageAction;
