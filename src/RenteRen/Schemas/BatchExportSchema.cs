@@ -107,12 +107,15 @@ namespace RenteRen.Schemas
             // Building a schema needs an open transaction, so a cached or registered schema is
             // returned first to avoid starting one, once the document's old exports are migrated.
             if (_schema == null) _schema = Schema.Lookup(_schema_guid);
-            if (_schema != null && !document.Equals(_migratedDocument))
+            if (_schema != null)
             {
-                _migratedDocument = document;
-                MigrateSchema(document);
+                if (!document.Equals(_migratedDocument))
+                {
+                    _migratedDocument = document;
+                    MigrateSchema(document);
+                }
+                return _schema;
             }
-            if (_schema != null) return _schema;
 
             bool updated = false;
             // Schema creation runs inside a transaction on the given document, so this call fails
