@@ -17,13 +17,13 @@ namespace RenteRen.ViewModels
         string _authToken;
         bool _showNewTrialButton;
         readonly Action<string> NewTrialAction;
-        ICommand _newTrialAction;
+        ICommand _newTrialCommand;
         bool _showAuthorizeButton;
         readonly Action<string, string> AuthorizeAction;
-        ICommand _authorizeAction;
+        ICommand _authorizeCommand;
         bool _showValidateButton;
         readonly Action<string, string, string> ValidateAction;
-        ICommand _okAction;
+        ICommand _validateCommand;
         bool _showReleaseButton;
         readonly Action<string, string, string> ReleaseAction;
         ICommand _releaseLicenseCommand;
@@ -114,10 +114,10 @@ namespace RenteRen.ViewModels
         {
             get
             {
-                if (_newTrialAction == null)
-                    _newTrialAction = new RelayCommand(NewTrial);
+                if (_newTrialCommand == null)
+                    _newTrialCommand = new RelayCommand(NewTrial);
 
-                return _newTrialAction;
+                return _newTrialCommand;
             }
         }
 
@@ -137,10 +137,10 @@ namespace RenteRen.ViewModels
         {
             get
             {
-                if (_authorizeAction == null)
-                    _authorizeAction = new RelayCommand(Authorize);
+                if (_authorizeCommand == null)
+                    _authorizeCommand = new RelayCommand(Authorize);
 
-                return _authorizeAction;
+                return _authorizeCommand;
             }
         }
 
@@ -161,10 +161,10 @@ namespace RenteRen.ViewModels
         {
             get
             {
-                if (_okAction == null)
-                    _okAction = new RelayCommand(Validate);
+                if (_validateCommand == null)
+                    _validateCommand = new RelayCommand(Validate);
 
-                return _okAction;
+                return _validateCommand;
             }
         }
 

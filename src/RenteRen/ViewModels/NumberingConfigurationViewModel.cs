@@ -58,12 +58,12 @@ namespace RenteRen.ViewModels
             set => SetProperty(ref _electricalConfig, value);
         }
 
-        RelayCommand _renumberElementAction;
+        RelayCommand _renumberElementsBySpoolCommand;
         void RenumberElementsAction(object param)
         {
 
         }
-        public RelayCommand RenumberElementsBySpool => _renumberElementAction ?? (_renumberElementAction = new RelayCommand(RenumberElementsAction));
+        public RelayCommand RenumberElementsBySpool => _renumberElementsBySpoolCommand ?? (_renumberElementsBySpoolCommand = new RelayCommand(RenumberElementsAction));
 
         public Autodesk.Revit.UI.ExternalEvent NumberItemsEvent { get; set; }
 
