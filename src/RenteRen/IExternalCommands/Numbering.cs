@@ -173,11 +173,11 @@ namespace RenteRen.IExternalCommands
             // Model changes from a modeless window must go through external events raised back
             // into the API context; these statics are read later by the view model and by code
             // outside this method.
-            s_handler = new SaveNumberingSchemaExternalEvent();
-            s_event = ExternalEvent.Create(s_handler);
+            SaveSchemaHandler = new SaveNumberingSchemaExternalEvent();
+            SaveSchemaEvent = ExternalEvent.Create(SaveSchemaHandler);
 
-            n_handler = new ProcessNumberingExternalEvent();
-            n_event = ExternalEvent.Create(n_handler);
+            ProcessNumberingHandler = new ProcessNumberingExternalEvent();
+            ProcessNumberingEvent = ExternalEvent.Create(ProcessNumberingHandler);
 
             _configVM = new NumberingConfigurationViewModel()
             {
@@ -189,8 +189,8 @@ namespace RenteRen.IExternalCommands
                 DuctConfig = ductConfig,
                 PipeConfig = pipeConfig,
                 StructuralConfig = structuralConfig,
-                SaveEvent = s_event,
-                NumberItemsEvent = n_event,
+                SaveEvent = SaveSchemaEvent,
+                NumberItemsEvent = ProcessNumberingEvent,
             };
             // Runs after the view model holds every setup, since it reads each one through
             // _configVM; the electrical setup is not assigned to the view model and is not loaded
@@ -205,10 +205,10 @@ namespace RenteRen.IExternalCommands
             return Result.Succeeded;
         }
 
-        public static ProcessNumberingExternalEvent n_handler;
-        public static ExternalEvent n_event;
-        public static SaveNumberingSchemaExternalEvent s_handler;
-        public static ExternalEvent s_event;
+        public static ProcessNumberingExternalEvent ProcessNumberingHandler;
+        public static ExternalEvent ProcessNumberingEvent;
+        public static SaveNumberingSchemaExternalEvent SaveSchemaHandler;
+        public static ExternalEvent SaveSchemaEvent;
 
         public static void LoadAllConfigsFromStorage()
         {
