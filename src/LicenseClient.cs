@@ -53,7 +53,7 @@ public class LicenseClient {
         // DateTime.Parse uses the current culture and throws if "expiresAt" is missing or not a
         // date string.
         var expiresAt = DateTime.Parse(jsonExpiresAt);
-        return new Validation((string) jsonConfig, expiresAt);
+        return new Validation(jsonConfig, expiresAt);
     }
 
     public string Release(string email, string token, string authToken) {

@@ -65,7 +65,7 @@ namespace RenteRen.IExternalCommands
                 List<View3D> views = collector.OfClass(typeof(View3D)).Cast<View3D>().OrderBy(v => v.Name).ToList();
                 // Each view can carry several stored exports; SelectMany flattens them into one
                 // list for the window.
-                List<NwcExport> exports = views.ToList().Select(v => BatchExportSchema.GetExportsFromView(_document, v)).SelectMany(i => i).ToList();
+                List<NwcExport> exports = views.Select(v => BatchExportSchema.GetExportsFromView(_document, v)).SelectMany(i => i).ToList();
                 _batchExportVM = new BatchExportViewModel(views, exports)
                 {
 

@@ -71,7 +71,7 @@ namespace RenteRen.IExternalCommands
                     using (Transaction tx = new Transaction(document, "HideServices"))
                     {
                         tx.Start();
-                        activeView.HideElements(elementsToHide.ToList());
+                        activeView.HideElements(elementsToHide);
                         tx.Commit();
                     }
                 }

@@ -70,7 +70,7 @@ namespace RenteRen.IExternalCommands
                     using (Transaction tx = new Transaction(document, "IsolateServices"))
                     {
                         tx.Start();
-                        activeView.HideElements(elementsToHide.ToList());
+                        activeView.HideElements(elementsToHide);
                         tx.Commit();
                     }
                 }

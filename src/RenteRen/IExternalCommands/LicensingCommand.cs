@@ -87,7 +87,7 @@ namespace RenteRen.IExternalCommands
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     var content = await response.Content.ReadAsStringAsync();
-                    var json = JSON.Parse(content.ToString());
+                    var json = JSON.Parse(content);
                     // If the response has no token, token is null and null is what gets stored.
                     var token = json.AsObject.GetValueOrDefault("token", null);
                     // The 30-day trial expiry is worked out from the local clock rather than taken

@@ -397,7 +397,7 @@ namespace RenteRen.IExternalCommands
                         var serviceAbbreviation = "";
                         if (config.AppendServiceAbbreviation)
                         {
-                            var serviceAbbreviationParameter = (element as Element).get_Parameter(BuiltInParameter.FABRICATION_SERVICE_ABBREVIATION);
+                            var serviceAbbreviationParameter = element.get_Parameter(BuiltInParameter.FABRICATION_SERVICE_ABBREVIATION);
                             if (serviceAbbreviationParameter != null) serviceAbbreviation = serviceAbbreviationParameter.AsString();
                         }
 
@@ -411,7 +411,7 @@ namespace RenteRen.IExternalCommands
                             // parameter.
                             var itemNumberBuiltInParam = config.IsMep ? BuiltInParameter.FABRICATION_PART_ITEM_NUMBER : BuiltInParameter.DOOR_NUMBER;
 
-                            var itemNumberParam = (element as Element).get_Parameter(itemNumberBuiltInParam);
+                            var itemNumberParam = element.get_Parameter(itemNumberBuiltInParam);
                             // Parameters that are missing or read-only are skipped silently, so a
                             // part can end up with only some of its fields written.
                             if (itemNumberParam != null && !itemNumberParam.IsReadOnly)
@@ -425,7 +425,7 @@ namespace RenteRen.IExternalCommands
                         {
                             var fabricationNoteBuiltInParam = config.IsMep ? BuiltInParameter.FABRICATION_PART_NOTES : BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS;
 
-                            var fabricationNotesParam = (element as Element).get_Parameter(fabricationNoteBuiltInParam);
+                            var fabricationNotesParam = element.get_Parameter(fabricationNoteBuiltInParam);
                             if (fabricationNotesParam != null && !fabricationNotesParam.IsReadOnly)
                             {
                                 // In append mode the number is joined directly onto the existing
@@ -438,7 +438,7 @@ namespace RenteRen.IExternalCommands
                         // Write the number to the mark
                         if (config.WriteToMark)
                         {
-                            var markParam = (element as Element).get_Parameter(BuiltInParameter.ALL_MODEL_MARK);
+                            var markParam = element.get_Parameter(BuiltInParameter.ALL_MODEL_MARK);
                             if (markParam != null && !markParam.IsReadOnly)
                             {
                                 var newMarkValue = config.ReplaceMark ? numberToWrite : markParam.AsString() + numberToWrite;

@@ -41,7 +41,7 @@ namespace RenteRen.IExternalCommands
                 // UnhideElements is called only when the list has at least one id.
                 if (elementIds.Count() > 0)
                 {
-                    view.UnhideElements(elementIds.ToList());
+                    view.UnhideElements(elementIds);
                 }
                 view.DisableTemporaryViewMode(TemporaryViewMode.RevealHiddenElements);
                 trans.Commit();

@@ -138,7 +138,7 @@ namespace RenteRen.Libs
             {
                 var value = key.GetValue("Config", null);
                 key.Close();
-                return value != null ? (string)value.ToString() : "";
+                return value != null ? value.ToString() : "";
             } else
             {
                 return "";

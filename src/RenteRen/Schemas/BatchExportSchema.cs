@@ -117,7 +117,6 @@ namespace RenteRen.Schemas
                 return _schema;
             }
 
-            bool updated = false;
             // Schema creation runs inside a transaction on the given document, so this call fails
             // if another transaction is already open on it.
             using (Transaction t = new Transaction(document, "CreateBatchExportExtensibleStorage"))
@@ -144,7 +143,7 @@ namespace RenteRen.Schemas
             // A missing subschema means nothing old to migrate; it is built here so that
             // SaveExports can create subentities.
             if (!subschema_exists) _subschema = GetSubSchema(document);
-            if (subschema_exists && !updated) MigrateSchema(document);
+            if (subschema_exists) MigrateSchema(document);
 
             return _schema;
         }
@@ -251,8 +250,7 @@ namespace RenteRen.Schemas
                         t.Start();
 
                         Entity entity = new Entity(GetSchema(document));
-                        IList<Entity> list = subEntities;
-                        entity.Set(SAVED_EXPORTS, list);
+                        entity.Set(SAVED_EXPORTS, subEntities);
                         // SetEntity replaces the whole previous entity for this schema, so stale
                         // records for the view are dropped.
                         view.SetEntity(entity);

@@ -103,11 +103,10 @@ namespace RenteRen.Schemas
                 // is kept on an existing entity.
                 if (config.IgnoreProperties != null)
                 {
-                    List<int> toIgnore = new List<int>(config.IgnoreProperties.Where(i => i.Ignore)
+                    List<int> toIgnore = config.IgnoreProperties.Where(i => i.Ignore)
                         .Select(i => (int)i.CompareType)
-                        .ToList<int>());
-                    if (toIgnore != null)
-                        entity.Set<IList<int>>("IgnoreProperties", toIgnore);
+                        .ToList();
+                    entity.Set<IList<int>>("IgnoreProperties", toIgnore);
                 }
 
                 storage.SetEntity(entity);

@@ -94,7 +94,7 @@ namespace RenteRen.ViewModels
         /// <summary>
         /// Built from the shared version constant, so the shown text follows that value.
         /// </summary>
-        public static string About => $"{"RenteRen Revit Plugin Version"} {Libs.Version.VERSION}";
+        public static string About => $"RenteRen Revit Plugin Version {Libs.Version.VERSION}";
 
         public bool ShowNewTrialButton
         {
